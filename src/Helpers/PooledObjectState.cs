@@ -1,0 +1,9 @@
+namespace Helpers
+{
+    public enum PooledObjectState
+    {
+        Available,
+        Acquired,
+        Releasing
+    }
+}

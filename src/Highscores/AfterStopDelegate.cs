@@ -1,0 +1,4 @@
+namespace Highscores
+{
+    public delegate void AfterStopDelegate();
+}

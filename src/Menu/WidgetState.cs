@@ -1,0 +1,10 @@
+namespace Menu
+{
+    public enum WidgetState
+    {
+        Default,
+        Enter,
+        Exit,
+        Invisible,
+    }
+}

@@ -1,0 +1,9 @@
+using Microsoft.Xna.Framework;
+
+namespace Render
+{
+    interface ITargetable
+    {
+        Vector2 Position { get; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace States
+{
+	public interface IState
+	{
+		void Initialize();
+		void Uninitialize();
+		void Update(float timeInSeconds);	
+	}
+}

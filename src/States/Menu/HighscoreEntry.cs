@@ -1,0 +1,10 @@
+using Entities;
+
+namespace States.Menu
+{
+	struct HighscoreEntry
+	{
+		public TextSprite name;
+		public TextSprite score;
+	}
+}
