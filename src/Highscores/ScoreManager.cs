@@ -89,7 +89,7 @@ namespace Highscores
 
             if (totalScore > scoreDivider)
             {
-                Helpers.GameServices.GetService<Hud.Hud>().Announce("Over " + scoreDivider + "!");
+                Helpers.GameServices.GetService<Hud.Hud>().Announce("Over " + scoreDivider + "!", -1f, false);
                 scoreDivider += 100000;
                 if (scoreDivider > 500000)
                 {
@@ -126,14 +126,14 @@ namespace Highscores
             else
             {
                 lives++;
-                Helpers.GameServices.GetService<Hud.Hud>().Announce("Life gained");
+                Helpers.GameServices.GetService<Hud.Hud>().Announce("Life gained", -1f, false);
             }
         }
 
         public void DecreaseLive()
         {
             lives--;
-            Helpers.GameServices.GetService<Hud.Hud>().Announce("Life lost");
+            Helpers.GameServices.GetService<Hud.Hud>().Announce("Life lost", -1f, false);
         }
 
         public void SetLives(int val)

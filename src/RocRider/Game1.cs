@@ -9,10 +9,10 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
-using RocRider.Collision;
-using RocRider.Entities;
-using RocRider.Helpers;
-using RocRider.States;
+using Collision;
+using Entities;
+using Helpers;
+using States;
 
 namespace RocRider
 {
@@ -87,9 +87,9 @@ namespace RocRider
             graphics.PreferredBackBufferHeight = 720;
             this.graphics.ApplyChanges();
 
-            RocRider.Helpers.Resolution.Init(ref graphics);
-            RocRider.Helpers.Resolution.SetVirtualResolution(1280, 720);
-            RocRider.Helpers.Resolution.SetResolution(1280, 720, false);
+            Helpers.Resolution.Init(ref graphics);
+            Helpers.Resolution.SetVirtualResolution(1280, 720);
+            Helpers.Resolution.SetResolution(1280, 720, false);
 
             GamerServicesComponent gamerServicesComponent = new GamerServicesComponent(this);
             Components.Add(gamerServicesComponent);
@@ -99,17 +99,17 @@ namespace RocRider
             SyncManager = new Highscores.OnlineDataSyncManager(0, this);
             Components.Add(SyncManager);
 
-            RocRider.Audio.AudioManager am = new RocRider.Audio.AudioManager(this, "Content/Sounds/");
+            Audio.AudioManager am = new Audio.AudioManager(this, "Content/Sounds/");
             am.SoundVolume = 0.4f;
             am.MusicVolume = 1.0f;
             Components.Add(am);
-            GameServices.AddService<RocRider.Audio.AudioManager>(am);
+            GameServices.AddService<Audio.AudioManager>(am);
 
-            gameInput = new RocRider.Input.GameInput();
+            gameInput = new Input.GameInput();
 
             //Add services to our service host
-            GameServices.AddService<RocRider.States.StateManager>(this);
-            GameServices.AddService<RocRider.Input.GameInput>(gameInput);
+            GameServices.AddService<States.StateManager>(this);
+            GameServices.AddService<Input.GameInput>(gameInput);
             GameServices.AddService<ContentManager>(Content);
 
             entityManager = new EntityManager();
@@ -122,17 +122,17 @@ namespace RocRider
             Highscores.ScoreManager.Instance.game1 = this;
 
             // Add all of our states
-            allStates.Add("GameState", new RocRider.States.Game.GameState());
-            allStates.Add("SplashMenu", new RocRider.States.Menu.SplashMenu());
-            allStates.Add("MainMenu", new RocRider.States.Menu.MainMenu());
-            allStates.Add("BackgroundMenu", new RocRider.States.Menu.BackgroundMenu());
-            allStates.Add("OptionsMenu", new RocRider.States.Menu.OptionsMenu());
-            allStates.Add("HighscoreMenu", new RocRider.States.Menu.HighscoreMenu());
-            allStates.Add("GameMenu", new RocRider.States.Menu.GameMenu());
-            allStates.Add("EndGameMenu", new RocRider.States.Menu.EndGameMenu());
-            allStates.Add("CalibrateMenu", new RocRider.States.Menu.CalibrateMenu());
-            allStates.Add("PauseMenu", new RocRider.States.Menu.PauseMenu());
-            allStates.Add("BuyMenu", new RocRider.States.Menu.BuyMenu());
+            allStates.Add("GameState", new States.Game.GameState());
+            allStates.Add("SplashMenu", new States.Menu.SplashMenu());
+            allStates.Add("MainMenu", new States.Menu.MainMenu());
+            allStates.Add("BackgroundMenu", new States.Menu.BackgroundMenu());
+            allStates.Add("OptionsMenu", new States.Menu.OptionsMenu());
+            allStates.Add("HighscoreMenu", new States.Menu.HighscoreMenu());
+            allStates.Add("GameMenu", new States.Menu.GameMenu());
+            allStates.Add("EndGameMenu", new States.Menu.EndGameMenu());
+            allStates.Add("CalibrateMenu", new States.Menu.CalibrateMenu());
+            allStates.Add("PauseMenu", new States.Menu.PauseMenu());
+            allStates.Add("BuyMenu", new States.Menu.BuyMenu());
             allStates.Add("CreditsMenu", new States.Menu.CreditsMenu());
 
             gotoState("SplashMenu");

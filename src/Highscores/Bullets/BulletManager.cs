@@ -138,13 +138,13 @@ namespace Highscores.Bullets
                 {
                     // Power-ups with no effect are never picked up and stay until they leave the
                     // view.
-                    if (powerups[i].Effect != BulletEffect.None &&
+                    if (powerups[i].Effect != PowerupEffect.None &&
                         CollisionSolver.Collides(powerups[i], gameState.GetPlayer()))
                     {
                         gameState.GetPlayer().SetEffect(powerups[i].Effect);
                         powerups[i].Delete();
                     }
-                    else if (powerups[i].Effect != BulletEffect.None &&
+                    else if (powerups[i].Effect != PowerupEffect.None &&
                         CollisionSolver.Collides(powerups[i], gameState.GetSecondPlayer()))
                     {
                         gameState.GetSecondPlayer().SetEffect(powerups[i].Effect);

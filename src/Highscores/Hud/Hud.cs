@@ -10,7 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Highscores.States.Menu;
+using States.Menu;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
@@ -88,7 +88,7 @@ namespace Highscores.Hud
                 (string)
                 builder.GetType().GetField("m_StringValue", 
                 System.Reflection.BindingFlags.NonPublic | 
-                System.Reflection.BindingFlags.Instance).GetValue(builder);
+                System.Reflection.BindingFlags.Instance)?.GetValue(builder);
 
             // Register service.
             Helpers.GameServices.AddService(this);

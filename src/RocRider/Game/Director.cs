@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
-using RocRider.Helpers;
-using RocRider.Entities;
-using RocRider.Collision;
+using Helpers;
+using Entities;
+using Collision;
 
 namespace RocRider.Game
 {

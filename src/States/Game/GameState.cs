@@ -183,7 +183,7 @@ namespace States.Game
             {
                 GamePaused = true;
                 GameServices.GetService<AudioManager>().PlaySound("PauseGame", true);
-                GameServices.GetService<Highscores.StateManager>().pushState("PauseMenu");
+                GameServices.GetService<StateManager>().pushState("PauseMenu");
                 GameServices.GetService<AudioManager>().FadeSong(0.4f, 1f);
             }
 
@@ -207,12 +207,12 @@ namespace States.Game
                     // the game is still in trial mode, the session is removed and the background
                     // and main menus are pushed instead.
                     if (!buyScreenActivated)
-                        GameServices.GetService<Highscores.StateManager>().pushState("BuyMenu");
+                        GameServices.GetService<StateManager>().pushState("BuyMenu");
                     else
                     {
-                        GameServices.GetService<Highscores.StateManager>().removeState("GameState");
-                        GameServices.GetService<Highscores.StateManager>().pushState("BackgroundMenu");
-                        GameServices.GetService<Highscores.StateManager>().pushState("MainMenu");  
+                        GameServices.GetService<StateManager>().removeState("GameState");
+                        GameServices.GetService<StateManager>().pushState("BackgroundMenu");
+                        GameServices.GetService<StateManager>().pushState("MainMenu");  
                     }
                     buyScreenActivated = true;
                     return;

@@ -11,7 +11,6 @@ using Microsoft.Xna.Framework.Input.Touch;
 using Entities;
 using Highscores;
 using Helpers;
-using Scoreboards;
 
 namespace States.Menu
 {

@@ -31,7 +31,7 @@ namespace States.Menu
 
         public override void Update(float timeInSeconds)
         {
-            if (!gameInput.hasInput())
+            if (!gameInput.hasInput(null))
             {
                 return;
             }

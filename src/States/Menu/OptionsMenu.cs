@@ -20,9 +20,6 @@ using Entities;
 using Menu;
 using Highscores;
 using Input;
-using Particle;
-using Physics;
-using CameraManager;
 
 #endregion
 
@@ -117,7 +114,7 @@ namespace States.Menu
         public override void Update(float timeInSeconds)
         {
             //Checks if there's inputs
-            if (!gameInput.hasInput())
+            if (!gameInput.hasInput(null))
                 return;
 
             //**********GamePad Movement************

@@ -31,7 +31,7 @@ namespace States.Menu
        {
            AddWidget("splashlogo", new Vector2(640, 320));
 
-           pressA = new TextSprite("Fonts/bigfont", new Vector2(640, 520), 2.0f, "Press A to start");
+           pressA = new TextSprite("Fonts/bigFont", new Vector2(640, 520), 2.0f, "Press A to start");
            pressA.IsStaticScreen = true;
            // Scale 0 keeps the prompt hidden until Update starts pulsing it after 0.5 seconds.
            pressA.Scale = 0.0f;

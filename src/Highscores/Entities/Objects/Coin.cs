@@ -1,9 +1,9 @@
 using Microsoft.Xna.Framework;
-using RocRider.Helpers;
-using RocRider.Entities;
-using RocRider.Collision;
+using Helpers;
+using Entities;
+using Collision;
 
-namespace Highscores.Entities.Objects
+namespace Entities.Objects
 {
     class Coin : PooledObject<Coin>, ICollidable
     {

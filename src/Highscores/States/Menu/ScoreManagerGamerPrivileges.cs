@@ -8,7 +8,7 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Net;
 
-namespace Highscores.States.Menu
+namespace States.Menu
 {
     class ScoreManagerGamerPrivileges
     {
