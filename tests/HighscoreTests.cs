@@ -41,7 +41,7 @@ namespace RocRider.Tests
         /// A gamer on LIVE who may play online. The stand-in never signs anybody in, so its
         /// private constructor and setters are used here.
         /// </summary>
-        static SignedInGamer LiveGamer(string gamertag)
+        internal static SignedInGamer LiveGamer(string gamertag)
         {
             SignedInGamer gamer = (SignedInGamer)Activator.CreateInstance(typeof(SignedInGamer), true);
             typeof(SignedInGamer).GetProperty("Gamertag").SetValue(gamer, gamertag);

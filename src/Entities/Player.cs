@@ -287,9 +287,9 @@ namespace Entities
                     currentEffect = PowerupEffect.None;
                     effectTimer = 0f;
                     if (secondPlayer)
-                        GameServices.GetService<Hud>().SetPlayer2Powerup(currentEffect);
+                        GameServices.GetService<Hud>()?.SetPlayer2Powerup(currentEffect);
                     else
-                        GameServices.GetService<Hud>().SetPlayer1Powerup(currentEffect);
+                        GameServices.GetService<Hud>()?.SetPlayer1Powerup(currentEffect);
                 }
                 else if (currentEffect == PowerupEffect.FasterBullets && effectTimer > 10f)
                 {

@@ -310,6 +310,7 @@ namespace Highscores
             player2Score = 0;
             lives = 0;
             totalScore = 0;
+            scoreDivider = 100000;
 
         }
 
@@ -395,6 +396,7 @@ namespace Highscores
                     else
                     {
                         container = new TopScoreListContainer(2, 100);
+                        SetVibration(saveData.vibrateOn);
                         HasLoaded = true;
                     }
                     

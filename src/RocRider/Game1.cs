@@ -243,7 +243,7 @@ namespace RocRider
                     Console.WriteLine("Could not show guide: " + e.Message);
                 }
             }
-            if (!Guide.IsTrialMode && xboxPlayer != null && xboxPlayer.IsSignedInToLive && xboxPlayer.Privileges.AllowOnlineSessions) 
+            if (!ExitGame && !Guide.IsTrialMode && xboxPlayer != null && xboxPlayer.IsSignedInToLive && xboxPlayer.Privileges.AllowOnlineSessions) 
             {
                 if (SyncManager.CurrentAction == Highscores.OnlineDataSyncManager.Action.PROCESS && SyncManager.SyncTarget != null && SyncManager.SyncTarget != Highscores.ScoreManager.Instance.Container)
                 {

@@ -164,6 +164,7 @@ namespace States.Game
             toColor = 1;
             finalColorReached = false;
             finishedGame = false;
+            millions = 1000000;
 
             currentStage = 1;
             

@@ -57,7 +57,7 @@ namespace States.Menu
 
         public override void Update(float timeInSeconds)
         {
-            if (!waitingForName)
+            if (!waitingForName && gameInput.hasInput(this))
             {
                 if (gameInput.isButtonPressed(GameButton.A, gameInput.GetMainControllerIndex()))
                 {

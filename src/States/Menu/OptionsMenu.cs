@@ -274,7 +274,7 @@ namespace States.Menu
                     case 4:
                         gotoState = "MainMenu";
                         // The settings are saved before Exit for both the back and the credits
-                        // entries. The B branch below exits without calling Save.
+                        // entries, and by the B branch below.
                         ScoreManager.Instance.Save();
                         Exit();
                         break;
@@ -293,6 +293,7 @@ namespace States.Menu
                 // Cancelling returns to the main menu from any highlighted entry. Unlike the stick
                 // movement, this runs even while isExit is already set.
                 gotoState = "MainMenu";
+                ScoreManager.Instance.Save();
                 Exit();
             }
             
