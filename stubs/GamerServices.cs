@@ -5,6 +5,7 @@
  * reads one line from standard input.
  */
 using System;
+using System.IO;
 using System.Threading.Tasks;
 
 namespace Microsoft.Xna.Framework.GamerServices
@@ -30,17 +31,18 @@ namespace Microsoft.Xna.Framework.GamerServices
         }
 
         /// <summary>
-        /// Asks for one line on standard input; an empty line keeps the default text and the end
-        /// of input cancels (null).
+        /// Asks for one line on standard input as it is when the keyboard opens; an empty line keeps
+        /// the default text and the end of input cancels (null).
         /// </summary>
         public static IAsyncResult BeginShowKeyboardInput(PlayerIndex player, string title, string description,
             string defaultText, AsyncCallback callback, object state)
         {
             isVisible = true;
             Console.WriteLine(title + " - " + description + " [" + defaultText + "]:");
+            TextReader input = Console.In;
             Task<string> task = new Task<string>(s =>
             {
-                string line = Console.In.ReadLine();
+                string line = input.ReadLine();
                 return line == null ? null : (line.Length == 0 ? defaultText : line);
             }, state);
             if (callback != null)

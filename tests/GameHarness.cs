@@ -54,6 +54,7 @@ namespace RocRider.Tests
         static void ResetStatics()
         {
             typeof(Highscores.ScoreManager).GetField("instance", Any).SetValue(null, null);
+            typeof(Guide).GetField("isVisible", Any).SetValue(null, false);
             Game1.SaveHighScores = false;
             Game1.PromptDeviceSelection = false;
             Game1.PromptPlayerSignIn = false;
