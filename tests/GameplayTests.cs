@@ -169,6 +169,9 @@ namespace RocRider.Tests
                 Shoot(player.Position, BulletOwner.Enemy);
                 h.Frames(1);
                 Assert.Equal(lives - 1, scores.GetLives());
+                TextSprite fall = GameHarness.Field<TextSprite>(game.GetHud(), "textHeartFall");
+                Assert.True(h.RunUntil(() => fall.IsVisible, 5));
+                Assert.Equal("-1", GameHarness.Field<string>(fall, "text"));
                 for (int hits = 1; !player.Dead; hits++)
                 {
                     Assert.True(hits <= lives);

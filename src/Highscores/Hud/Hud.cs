@@ -595,6 +595,15 @@ namespace Highscores.Hud
                     spriteHeartScale.Alpha - (float)(timeInSeconds);
 
                 textHeartFall.IsVisible = true;
+                // The sign is decided while the two counts still differ.
+                if (ScoreManager.Instance.GetLives() - previousLifes < 0)
+                {
+                    textHeartFall.Text = "-1";
+                }
+                else
+                {
+                    textHeartFall.Text = "+1";
+                }
                 textHeartFall.Y += (float)(150 * timeInSeconds);
 
                 // When the pulse ends, every piece of the animation is reset and the new lives
@@ -618,15 +627,6 @@ namespace Highscores.Hud
 
                     // The lives label is written as the count followed by "x", for example "2x".
                     textHeart.Text = ScoreManager.Instance.GetLives().ToString() + "x";
-
-                    if (ScoreManager.Instance.GetLives() - previousLifes < 0)
-                    {
-                        textHeartFall.Text = "-1";
-                    }
-                    else
-                    {
-                        textHeartFall.Text = "+1";
-                    }
                 }
 
                 livesChanges = false;
