@@ -12,23 +12,19 @@ namespace EasyStorage
 {
     public enum Language
     {
-        English,
         German
     }
 
     public static class EasyStorageSettings
     {
-        public static Language[] SupportedLanguages { get; private set; }
-
+        /// <summary>The disk device shows no prompts, so it has no text to translate.</summary>
         public static void SetSupportedLanguages(params Language[] languages)
         {
-            SupportedLanguages = languages;
         }
     }
 
     public enum SaveDeviceEventResponse
     {
-        Nothing,
         Force
     }
 

@@ -20,8 +20,6 @@ namespace Microsoft.Xna.Framework.Net
         {
         }
 
-        public int Length { get { return (int)BaseStream.Length; } }
-
         public int Position
         {
             get { return (int)BaseStream.Position; }
@@ -44,10 +42,6 @@ namespace Microsoft.Xna.Framework.Net
         {
         }
 
-        public int Length { get { return (int)BaseStream.Length; } }
-
-        public int Position { get { return (int)BaseStream.Position; } }
-
         /// <summary>Replaces the content with a received packet and reads it from its start.</summary>
         internal void Fill(byte[] data)
         {
@@ -60,10 +54,7 @@ namespace Microsoft.Xna.Framework.Net
 
     public enum NetworkSessionType
     {
-        Local,
-        SystemLink,
-        PlayerMatch,
-        Ranked
+        PlayerMatch
     }
 
     /// <summary>Everything in this process arrives reliably and in order, whichever option is asked for.</summary>
@@ -79,13 +70,6 @@ namespace Microsoft.Xna.Framework.Net
     public class NetworkException : Exception
     {
         public NetworkException(string message) : base(message)
-        {
-        }
-    }
-
-    public class NetworkSessionJoinException : NetworkException
-    {
-        public NetworkSessionJoinException(string message) : base(message)
         {
         }
     }
@@ -311,7 +295,7 @@ namespace Microsoft.Xna.Framework.Net
                 SessionHub hub = availableSession.Hub;
                 if (!hub.Open || hub.Members.Count >= hub.MaxGamers)
                 {
-                    throw new NetworkSessionJoinException("The session is full or no longer exists.");
+                    throw new NetworkException("The session is full or no longer exists.");
                 }
                 return new NetworkSession(hub, false);
             }

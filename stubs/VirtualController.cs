@@ -3,18 +3,11 @@
 // Also a .NET startup hook (DOTNET_STARTUP_HOOKS=/path/to/Stubs.dll) that plugs in pad 0 and lets the
 // game window's keyboard drive it.
 //
-// How MonoGame 3.8.6 (DesktopGL) numbers pads: on each SDL JOYDEVICEADDED event (handled in the event
-// pump at the start of a frame) it walks all SDL device indices (SDL lists virtual devices in the order
-// they were plugged) and gives each game controller it has not seen yet the LOWEST FREE PlayerIndex;
-// a removal frees only that pad's index. So pad N would become a lower PlayerIndex if plugged while a
-// lower pad is out. To keep pad N == PlayerIndex N, Attach(N) plugs "fillers" into the free lower
-// indices, then a "marker" (a virtual joystick that is no game controller). MonoGame opens the marker
-// last, after it has taken in the fillers and the pad; SDL then runs the marker's Update callback, which
-// unplugs the fillers and moves SDL's end-of-poll event behind their removal events, so MonoGame
-// drops them in the same event pump and the game never sees them.
-// All state is guarded by SDL's own (recursive) joystick lock, which SDL holds during those callbacks.
+// MonoGame 3.8.6 (DesktopGL) gives each game controller it has not seen yet the lowest free PlayerIndex,
+// in its event pump at the start of a frame. So pad N is PlayerIndex N when the lower pads are in when
+// it is plugged, as with the startup hook (pad 0 alone) and the tests (pad 0 first, then pad 1).
+// All state is guarded by SDL's own joystick lock.
 using System;
-using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
@@ -25,7 +18,6 @@ namespace Stubs
     {
         const string Sdl = "SDL2-2.0.so.0";
         const uint InitJoystick = 0x200;
-        const uint PollSentinel = 0x7F00; // SDL_POLLSENTINEL: SDL_PollEvent returns 0 when it reaches it
         const int MaxPads = 4;            // PlayerIndex.One .. Four
 
         [StructLayout(LayoutKind.Sequential)]
@@ -45,22 +37,15 @@ namespace Stubs
         [DllImport(Sdl)] static extern int SDL_NumJoysticks();
         [DllImport(Sdl)] static extern int SDL_JoystickGetDeviceInstanceID(int deviceIndex);
         [DllImport(Sdl)] static extern IntPtr SDL_JoystickFromInstanceID(int instanceId);
-        [DllImport(Sdl)] static extern IntPtr SDL_GameControllerFromInstanceID(int instanceId);
         [DllImport(Sdl)] static extern int SDL_JoystickSetVirtualButton(IntPtr joystick, int button, byte value);
         [DllImport(Sdl)] static extern int SDL_JoystickSetVirtualAxis(IntPtr joystick, int axis, short value);
         [DllImport(Sdl)] static extern void SDL_JoystickUpdate();
         [DllImport(Sdl)] static extern void SDL_LockJoysticks();
         [DllImport(Sdl)] static extern void SDL_UnlockJoysticks();
-        [DllImport(Sdl)] static extern void SDL_FlushEvent(uint type);
-        [DllImport(Sdl)] static extern int SDL_PeepEvents(byte* events, int numevents, int action, uint minType, uint maxType);
 
-        sealed class Device { public int Instance; public IntPtr Handle, Cookie; }
+        sealed class Device { public int Instance; public IntPtr Handle; }
 
         static readonly Device[] Pads = new Device[MaxPads];    // what the game sees; opened by us
-        static readonly Device[] Fillers = new Device[MaxPads]; // hold free lower indices for a moment
-        static readonly List<Device> Markers = new List<Device>();
-        static long lastCookie;
-        static bool plugging;
 
         /// <summary>Plugs in pad (0 = PlayerIndex.One). Seen by GamePad.GetState after MonoGame's next event pump.</summary>
         public static void Attach(int pad)
@@ -72,23 +57,9 @@ namespace Stubs
             try
             {
                 Prune();
-                if (Pads[pad] != null) return;
-                plugging = true; // our own SDL_JoystickOpen runs OnSdlUpdate: not yet
-                Device f = Fillers[pad];
-                if (f != null)
-                {   // it holds (or will get) this index in MonoGame already: it becomes the pad
-                    Fillers[pad] = null;
-                    f.Handle = SDL_JoystickOpen(IndexOf(f.Instance));
-                    Pads[pad] = f;
-                    return;
-                }
-                bool fillers = false;
-                for (int k = 0; k < pad; k++)
-                    if (Pads[k] == null && Fillers[k] == null) { Fillers[k] = Plug(1, false); fillers = true; }
-                Pads[pad] = Plug(1, true);
-                if (fillers) Markers.Add(Plug(0, false));
+                if (Pads[pad] == null) Pads[pad] = Plug();
             }
-            finally { plugging = false; SDL_UnlockJoysticks(); }
+            finally { SDL_UnlockJoysticks(); }
         }
 
         /// <summary>Unplugs pad: GamePad.GetState(...).IsConnected is false after MonoGame's next event pump.</summary>
@@ -103,7 +74,6 @@ namespace Stubs
                 if (d == null) return;
                 Pads[pad] = null;
                 Unplug(d);
-                Tidy(null);
             }
             finally { SDL_UnlockJoysticks(); }
         }
@@ -207,27 +177,18 @@ namespace Stubs
         static void Prune()
         {
             for (int i = 0; i < MaxPads; i++)
-            {
                 if (Pads[i] != null && SDL_JoystickFromInstanceID(Pads[i].Instance) != Pads[i].Handle) Pads[i] = null;
-                if (Fillers[i] != null && IndexOf(Fillers[i].Instance) < 0) Fillers[i] = null;
-            }
-            Markers.RemoveAll(m => IndexOf(m.Instance) < 0);
         }
 
-        // type 1 = SDL_JOYSTICK_TYPE_GAMECONTROLLER (6 axes, 15 buttons); type 0 = a plain joystick (marker)
-        static Device Plug(ushort type, bool open)
+        // type 1 = SDL_JOYSTICK_TYPE_GAMECONTROLLER (6 axes, 15 buttons)
+        static Device Plug()
         {
-            var d = new Device { Cookie = (IntPtr)(++lastCookie) };
-            var desc = new VirtualJoystickDesc
-            {
-                version = 1, type = type, naxes = (ushort)(type == 1 ? 6 : 0), nbuttons = (ushort)(type == 1 ? 15 : 1),
-                userdata = d.Cookie, // tells OnSdlUpdate which device SDL is updating
-                Update = (IntPtr)(delegate* unmanaged<IntPtr, void>)&OnSdlUpdate,
-            };
+            var d = new Device();
+            var desc = new VirtualJoystickDesc { version = 1, type = 1, naxes = 6, nbuttons = 15 };
             int index = SDL_JoystickAttachVirtualEx(ref desc);
             if (index < 0) throw new InvalidOperationException("SDL_JoystickAttachVirtualEx failed");
             d.Instance = SDL_JoystickGetDeviceInstanceID(index);
-            if (open && (d.Handle = SDL_JoystickOpen(index)) == IntPtr.Zero)
+            if ((d.Handle = SDL_JoystickOpen(index)) == IntPtr.Zero)
                 throw new InvalidOperationException("SDL_JoystickOpen failed");
             return d;
         }
@@ -246,59 +207,6 @@ namespace Stubs
             for (int i = 0; i < n; i++)
                 if (SDL_JoystickGetDeviceInstanceID(i) == instance) return i;
             return -1;
-        }
-
-        // MonoGame has opened an SDL game controller for it (we never do), i.e. given it a PlayerIndex.
-        static bool TakenIn(Device d) => SDL_GameControllerFromInstanceID(d.Instance) != IntPtr.Zero;
-
-        // Unplugs the fillers once MonoGame has taken in every pad, and markers MonoGame has opened (or
-        // that no filler needs any more).
-        // `updating` (whose SDL Update is running) must not be unplugged: SDL still uses it afterwards.
-        // Returns whether fillers were unplugged.
-        static bool Tidy(Device updating)
-        {
-            bool released = false, pending = false;
-            for (int i = 0; i < MaxPads; i++) pending |= Pads[i] != null && !TakenIn(Pads[i]);
-            for (int i = 0; i < MaxPads && !pending; i++)
-            {
-                Device f = Fillers[i];
-                if (f == null || f == updating) continue;
-                Fillers[i] = null;
-                Unplug(f);
-                released = true;
-            }
-            bool fillersLeft = Array.Exists(Fillers, f => f != null);
-            Markers.RemoveAll(m => m != updating && (!fillersLeft || SDL_JoystickFromInstanceID(m.Instance) != IntPtr.Zero) && Unplugged(m));
-            return released;
-        }
-
-        static bool Unplugged(Device d) { Unplug(d); return true; }
-
-        // desc.Update of every device we plug: SDL calls it with its joystick lock held, from
-        // SDL_JoystickUpdate (each event pump) for opened virtual joysticks, and once from SDL_JoystickOpen
-        // when a device is first opened - for a marker that is MonoGame taking in new devices, in index
-        // order, inside its event loop: everything plugged before the marker has its PlayerIndex now.
-        [UnmanagedCallersOnly]
-        static void OnSdlUpdate(IntPtr cookie)
-        {
-            try
-            {
-                if (plugging) return;
-                Device updating = Markers.Find(m => m.Cookie == cookie);
-                for (int i = 0; i < MaxPads && updating == null; i++)
-                    if (Fillers[i] != null && Fillers[i].Cookie == cookie) updating = Fillers[i];
-                bool inMarkerOpen = updating != null && Markers.Contains(updating);
-                if (Tidy(updating) && inMarkerOpen)
-                {   // let this same SDL_PollEvent loop see the removals: its end-of-poll event goes behind them
-                    // (SDL_HasEvent/SDL_PeepEvents do not see that event; SDL_FlushEvent does remove it)
-                    SDL_FlushEvent(PollSentinel);
-                    byte* ev = stackalloc byte[64]; // sizeof(SDL_Event) is 56
-                    new Span<byte>(ev, 64).Clear();
-                    *(uint*)ev = PollSentinel;
-                    SDL_PeepEvents(ev, 1, 0 /* SDL_ADDEVENT */, 0, 0);
-                }
-            }
-            catch { }
         }
     }
 }

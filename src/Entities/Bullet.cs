@@ -14,8 +14,6 @@ namespace Entities
         private Sprite sprite;
         private Vector2 direction;
 
-        public Bullet() { }
-
         public void Initialize(string texture, Vector2 position, BulletOwner owner, Player player)
         {
             sprite = new Sprite("Textures/" + texture, position, 5f);
