@@ -110,6 +110,13 @@ namespace RocRider.Tests
                 h.Stick(0, -1);
                 h.Press(Buttons.A);
                 Assert.False(GameHarness.Field<bool>(audio, "musicEnabled"));
+                // the music stays off when the window loses and regains the focus
+                object platform = GameHarness.Field<object>(h, "platform");
+                platform.GetType().GetProperty("IsActive").SetValue(platform, false);
+                h.Frames(1);
+                platform.GetType().GetProperty("IsActive").SetValue(platform, true);
+                h.Frames(1);
+                Assert.True(audio.CurrentCue.IsPaused);
                 h.Stick(0, -1);
                 h.Press(Buttons.A);
                 Assert.False(Service<Input.GameInput>().vibrateAllowed);
@@ -122,6 +129,32 @@ namespace RocRider.Tests
                 Assert.False(GameHarness.Field<bool>(Service<Audio.AudioManager>(), "soundEnabled"));
                 Assert.False(GameHarness.Field<bool>(Service<Audio.AudioManager>(), "musicEnabled"));
                 Assert.False(Service<Input.GameInput>().vibrateAllowed);
+            }
+        }
+
+        [Fact]
+        public void MusicCueStopsAndPausesWithTheComponentAndStoppedSoundsPlayAgain()
+        {
+            using (GameHarness h = new GameHarness())
+            {
+                h.ToMainMenu();
+                Audio.AudioManager audio = Service<Audio.AudioManager>();
+                Assert.True(h.RunUntil(() => audio.IsSongActive, 120));
+                audio.Enabled = false;
+                Assert.True(audio.CurrentCue.IsPaused);
+                audio.Enabled = true;
+                Assert.False(audio.CurrentCue.IsPaused);
+
+                Microsoft.Xna.Framework.Audio.Cue song = audio.CurrentCue;
+                audio.StopSong();
+                Assert.False(song.IsPlaying);
+
+                audio.PlaySound("shoot", false);
+                audio.StopAllSounds();
+                audio.PlaySound("shoot", false);
+                Assert.Contains(GameHarness.Field<Microsoft.Xna.Framework.Audio.SoundEffectInstance[]>(audio, "playingSounds"), s => s != null);
+
+                new Audio.AudioManager(h.Game).Update(new Microsoft.Xna.Framework.GameTime());
             }
         }
 

@@ -38,6 +38,7 @@ namespace Audio {
         private bool isMusicPaused;
         private MusicFadeEffect fadeEffect = new MusicFadeEffect(1.0f, 1.0f, 0.0f);
         private bool isFading = false;
+        private float musicCategoryVolume = 1.0f;
 
         public string CurrentSong
         {
@@ -49,13 +50,14 @@ namespace Audio {
         {
             get
             {
-                return MediaPlayer.Volume;
+                return cue != null ? musicCategoryVolume : MediaPlayer.Volume;
             }
             set
             {
                 if (cue != null)
                 {
                     engine.GetCategory("Music").SetVolume(value);
+                    musicCategoryVolume = value;
                 }
                 else
                 {
@@ -165,9 +167,8 @@ namespace Audio {
 
 
         public AudioManager(Game game)
-            : base(game)
+            : this(game, game.Content.RootDirectory)
         {
-            content = new ContentManager(game.Content.ServiceProvider, game.Content.RootDirectory);
         }
 
         public AudioManager(Game game, string contentFolder)
@@ -227,6 +228,7 @@ namespace Audio {
             if (cue != null)
             {
                 cue.Stop(AudioStopOptions.Immediate);
+                cue.Dispose();
                 cue = null;
                 engine.Update();
                 for(int i=0;i<1000;i++)
@@ -251,7 +253,7 @@ namespace Audio {
 
         public void ResumeSong()
         {
-            if (cue != null && isMusicPaused)
+            if (cue != null && isMusicPaused && musicEnabled)
             {
                 cue.Resume();
                 isMusicPaused = false;
@@ -260,6 +262,13 @@ namespace Audio {
 
         public void StopSong()
         {
+            if (cue != null)
+            {
+                cue.Stop(AudioStopOptions.Immediate);
+                cue.Dispose();
+                cue = null;
+                isMusicPaused = false;
+            }
             if (currentSong != null && !(MediaPlayer.State == MediaState.Stopped))
             {
                 MediaPlayer.Stop();
@@ -269,7 +278,7 @@ namespace Audio {
 
         public void FadeSong(float targetVolume, float numberOfSeconds)
         {
-            fadeEffect = new MusicFadeEffect(MediaPlayer.Volume, targetVolume, numberOfSeconds);
+            fadeEffect = new MusicFadeEffect(MusicVolume, targetVolume, numberOfSeconds);
             isFading = true;
         }
 
@@ -279,11 +288,11 @@ namespace Audio {
             {
                 case FadeCancelOptions.Source:
                     {
-                        MediaPlayer.Volume = fadeEffect.SourceVolume;
+                        MusicVolume = fadeEffect.SourceVolume;
                     } break;
                 case FadeCancelOptions.Target:
                     {
-                        MediaPlayer.Volume = fadeEffect.TargetVolume;
+                        MusicVolume = fadeEffect.TargetVolume;
                         break;
                     }
             }
@@ -368,6 +377,7 @@ namespace Audio {
                     playingSounds[i].Stop();
                     playingSounds[i].Dispose();
                     playingSounds[i] = null;
+                    currentPlayingSounds[i] = "";
                 }
             }
         }
@@ -407,6 +417,7 @@ namespace Audio {
                 {
                     AudioCategory ad = engine.GetCategory("Music");
                     ad.SetVolume(fadeEffect.GetVolume());
+                    musicCategoryVolume = fadeEffect.GetVolume();
                 }
                 else
                 {
@@ -443,6 +454,10 @@ namespace Audio {
                 if (!isMusicPaused)
                 {
                     MediaPlayer.Resume();
+                    if (cue != null && musicEnabled)
+                    {
+                        cue.Resume();
+                    }
                 }
             }
             else
@@ -461,6 +476,10 @@ namespace Audio {
 
 
                 MediaPlayer.Pause();
+                if (cue != null)
+                {
+                    cue.Pause();
+                }
             }
 
             base.OnEnabledChanged(sender, args);
@@ -511,7 +530,7 @@ namespace Audio {
 
             public float GetVolume()
             {
-                return MathHelper.Lerp(SourceVolume, TargetVolume, time / duration);
+                return MathHelper.Lerp(SourceVolume, TargetVolume, duration > 0 ? time / duration : 1.0f);
             }
 
         }

@@ -209,9 +209,7 @@ namespace Input
         {
             if (inputManager.IsGamePadConnected(controller))
             {
-                // Connection is checked on controller, but the value is read from the main
-                // player's pad.
-                return inputManager.GetGamePadTrigger(trigger, inputManager.GetMainPlayerIndex());
+                return inputManager.GetGamePadTrigger(trigger, controller);
             }
             return 0;
         }

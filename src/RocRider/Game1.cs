@@ -198,6 +198,7 @@ namespace RocRider
             {
                 GameServices.GetService<Audio.AudioManager>().PauseSong();
                 reconnectController.IsVisible = true;
+                base.Update(gameTime);
                 return;
             }
 
@@ -205,6 +206,7 @@ namespace RocRider
             {
                 GameServices.GetService<Audio.AudioManager>().PauseSong();
                 reconnectController.IsVisible = true;
+                base.Update(gameTime);
                 return;
             }
 
