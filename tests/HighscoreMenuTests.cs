@@ -72,7 +72,9 @@ namespace RocRider.Tests
                 Assert.Equal(new[] { "9. p3 00000105", "10. p0 00000005" }, Rows(h));
 
                 h.Press(Buttons.A);
-                Assert.Equal("Offline Highscores [2p] 1/2", Title(h));
+                Assert.Equal("Offline Highscores [2p] 1/1", Title(h));
+                Assert.Equal(new[] { "1. pair 00000077" }, Rows(h));
+                h.Press(Buttons.RightShoulder);
                 Assert.Equal(new[] { "1. pair 00000077" }, Rows(h));
 
                 h.Press(Buttons.B);
@@ -121,7 +123,7 @@ namespace RocRider.Tests
                     Assert.Equal(1, mine.getFullListSize(1));
 
                     OpenTable(h);
-                    Assert.Equal("Online Highscores [1p] 1/2", Title(h));
+                    Assert.Equal("Online Highscores [1p] 1/1", Title(h));
                     Assert.Equal(new[] { "1. theirs 00000900", "2. mine 00000500" }, Rows(h));
                     Assert.Equal(Color.Red, GameHarness.Field<Color>(GameHarness.Field<List<HighscoreEntry>>(h.State<HighscoreMenu>(), "visualEntries")[1].name, "color"));
 

@@ -263,6 +263,13 @@ namespace RocRider.Tests
                 loaded.Container.fillPageFromFullList(1, 0, row);
                 Assert.Equal(new object[] { "Pair", 800 }, new object[] { row[0].Name, row[0].Score });
                 Assert.Equal(1, loaded.Container.getFullListSize(0));
+
+                // an entry made before anything loaded still reaches the local list
+                GameHarness.SetField(loaded, "instance", null);
+                ScoreManager unloaded = ScoreManager.Instance;
+                unloaded.game1 = h.Game;
+                unloaded.AddEntry("Early");
+                Assert.Equal("Early", unloaded.SaveGameData.levelScores[0].name);
             }
         }
     }

@@ -334,7 +334,10 @@ namespace Highscores
                 numPlayers = 1;
             }
             TopScoreEntry entry = new TopScoreEntry(gamerName, name, totalScore);
-            container.addEntry(numPlayers, entry, RocRider.Game1.SyncManager);
+            if (container != null)
+            {
+                container.addEntry(numPlayers, entry, RocRider.Game1.SyncManager);
+            }
             int index = saveData.levelScores.Count;
             PlayData newData = new PlayData();
             newData.name = name;

@@ -114,6 +114,10 @@ namespace States.Menu
                     //Disables join mode, restores the state it used to be in
                     icon1.IsVisible = false;
                     textJoin1.IsVisible = true;
+                    textJoin1.Alpha = 1;
+                    textJoin2.Alpha = 1;
+                    icon1.Alpha = 1;
+                    icon2.Alpha = 1;
 
                     GameServices.GetService<Audio.AudioManager>().FadeSong(1, 0.1f);
 

@@ -162,10 +162,10 @@ namespace States.Menu
             }
 
             ScoreManager.Instance.Container.fillPageFromFullList(currentLadder, currentPage, entries);
-            // Floor of size/8, at least 1. With 20 entries this gives floor(2.5) = 2, so the text
-            // reads 1/3 and pages 0 to 2 cover slots 1 to 24. With 5 entries it gives 1, and the
-            // text reads 1/2.
-            totalPages = (int)Math.Max(1, Math.Floor(ScoreManager.Instance.Container.getFullListSize(currentLadder) / 8f));
+            // The last page holding an entry, at least 0. With 20 entries this gives
+            // ceil(2.5) - 1 = 2, so the text reads 1/3 and pages 0 to 2 cover slots 1 to 24. With
+            // 5 entries it gives 0, and the text reads 1/1.
+            totalPages = (int)Math.Max(0, Math.Ceiling(ScoreManager.Instance.Container.getFullListSize(currentLadder) / 8f) - 1);
 
             pageText.Text = (currentPage + 1).ToString() + "/" + (totalPages + 1).ToString();
 
@@ -236,9 +236,9 @@ namespace States.Menu
                 return r2.score.CompareTo(r1.score);
             });
 
-            // Same page arithmetic as the online list: 17 local scores give floor(2.125) = 2, so
+            // Same page arithmetic as the online list: 17 local scores give ceil(2.125) - 1 = 2, so
             // the text reads 1/3.
-            totalPages = (int)Math.Max(1, Math.Floor(scores.Count / 8f));
+            totalPages = (int)Math.Max(0, Math.Ceiling(scores.Count / 8f) - 1);
 
             pageText.Text = (currentPage + 1).ToString() + "/" + (totalPages + 1).ToString();
 
