@@ -49,6 +49,10 @@ namespace Entities
                             currentFrame -= numFrames;
                         }
                     }
+                    else if (currentFrame >= startFrame + numFrames)
+                    {
+                        currentFrame = startFrame + numFrames - 1;
+                    }
                 }
             }
             sourceRect = new Rectangle(currentFrame * frameWidth, 0, frameWidth, frameHeight);

@@ -254,6 +254,7 @@ namespace Entities
                 sprite.FrameHeight = 48;
                 sprite.NumberOfFrames = 2;
                 sprite.FramesPerSecond = 6;
+                sprite.Loop = true;
 
                 setEasterEgg = true;
             }

@@ -59,7 +59,7 @@ namespace Entities
 
         public override void  Draw(SpriteBatch spriteBatch)
         {
- 	        if (isVisible && text.Length > 1)
+ 	        if (isVisible && text.Length > 0)
             {
                 spriteBatch.DrawString(font, text, position, color, rotation, origin, scale, SpriteEffects.None, 0);
             }
@@ -95,7 +95,7 @@ namespace Entities
 
         public float Rotation { get { return rotation; } set { rotation = value; } }
         public override Boolean IsVisible { set { isVisible = value; } }
-        public string Text { set { text = value; origin = font.MeasureString(text) / 2; } }
+        public string Text { set { text = value; origin = font.MeasureString(text) / 2; if (alignLeft) origin.X = 0.0f; } }
         public int TextNumber { set { textNumber = value; drawNumber = true; } }
     }
 }

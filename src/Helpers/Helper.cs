@@ -158,17 +158,20 @@ namespace Helpers
         /// <summary>
         /// Adding 1 to the upper bound makes it inclusive, because Random.Next excludes its
         /// maximum. Repeated draws are discarded without advancing the count, so the numbers in the
-        /// list are distinct.
+        /// list are distinct. Asking for more numbers than the range holds gives all of them, and
+        /// asking for none gives an empty list.
         /// </summary>
         public static List<int> RandomNumbers(int from, int to, int amount)
         {
             List<int> numbers = new List<int>();
 
             Random random = new Random();
+            amount = Math.Min(amount, to - from + 1);
             int currentNumber = random.Next(from, to + 1);
-            numbers.Add(currentNumber); 
-            int i = 1;
-            do
+            if (amount > 0)
+                numbers.Add(currentNumber); 
+            int i = numbers.Count;
+            while (i < amount)
             {
                 currentNumber = random.Next(from, to + 1);
                 if (!numbers.Contains(currentNumber))
@@ -177,7 +180,6 @@ namespace Helpers
                     i++;
                 }
             }
-            while (i < amount);
 
             return numbers;
         }
@@ -224,6 +226,8 @@ namespace Helpers
             Helper.RGBtoHSV(currentColor, out hue, out sat, out val);
 
             hue += addHue;
+            // Wraps the hue back into 0..1, so shifting past the end goes on around the wheel.
+            hue -= (float)Math.Floor(hue);
 
             return Helper.HSVtoColor(hue, sat, val);
         }
@@ -275,9 +279,9 @@ namespace Helpers
         /// <returns></returns>
         public static Color HSVtoColor(float hue, float saturation, float value)
         {
-            float r = saturation;
-            float g = saturation;
-            float b = saturation;
+            float r = value;
+            float g = value;
+            float b = value;
             if (saturation != 0f)
             {
                 // Make the hue a range between 0 and 6

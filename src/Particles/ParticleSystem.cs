@@ -139,7 +139,7 @@ namespace Particles
 
                         int numberOfParticlesToSpawn = (int)(accumulatedTime / timePerParticle);
 
-                        for (int i = 0; i < numberOfParticlesToSpawn; i++)
+                        for (int i = 0; i < numberOfParticlesToSpawn && particles.Count < numberOfMaxParticles; i++)
                         {
                             generateNewParticle();
                             accumulatedTime -= timePerParticle;

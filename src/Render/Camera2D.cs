@@ -93,13 +93,13 @@ namespace Render
         }
 
         /// <summary>
-        /// The getter returns currentScale while the setter stores newScale, so reads don't return
-        /// a newly set value.
+        /// The setter stores newScale and applies it at once as currentScale, which the getter
+        /// and the next Update use.
         /// </summary>
         public float Scale 
         { 
             get { return currentScale; } 
-            set { newScale = value; } 
+            set { newScale = value; currentScale = value; } 
         }
         public float ViewLeft { get { return Position.X - viewportWidth / 2; } }
         public float ViewRight { get { return Position.X + viewportWidth / 2; } }

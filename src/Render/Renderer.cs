@@ -74,7 +74,7 @@ namespace Render
             if (screenshot)
             {
                 graphicsDevice.SetRenderTarget(renderTarget);
-
+                graphicsDevice.Clear(clearColor);
             }
 
 
@@ -99,7 +99,7 @@ namespace Render
 
             for (int i = 0; i < particles.Count; i++)
             {
-                if (particles[i].IsStaticScreen == false)
+                if (particles[i].IsStaticScreen == false && particles[i].Depth >= 0)
                 {
                     particles[i].Draw(spriteBatch);
                 }
@@ -109,7 +109,7 @@ namespace Render
 
             for (int i = 0; i < drawables.Count; i++)
             {
-                if (drawables[i].IsStaticScreen == true)
+                if (drawables[i].IsStaticScreen == true && drawables[i].Depth <= 100)
                 {
                     drawables[i].Draw(spriteBatch);
                 }
