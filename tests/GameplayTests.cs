@@ -212,6 +212,11 @@ namespace RocRider.Tests
                 h.Frames(2);
                 Assert.False(second.Dead);
                 Assert.Equal("Wake up!", Announcement(game));
+
+                // The revived ship goes the way its stick points.
+                float y = second.Position.Y;
+                h.Stick(0, 1, pad: 1, frames: 90);
+                Assert.True(second.Position.Y < y - 50);
             }
         }
 

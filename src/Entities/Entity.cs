@@ -420,7 +420,7 @@ namespace Entities
                     Bullet bullet01 = Helpers.PooledObject<Bullet>.Acquire();
                     Microsoft.Xna.Framework.Vector2 pos = sprite.CentrePosition +
                         new Microsoft.Xna.Framework.Vector2(4, 0);
-                    Helpers.Helper.RotateVector2(pos, sprite.Rotation, sprite.CentrePosition);
+                    pos = Helpers.Helper.RotateVector2(pos, sprite.Rotation, sprite.CentrePosition);
                     bullet01.Initialize("bullet_enemy", pos,
                         BulletOwner.Enemy, null);
                     // Bullet speed is Player.MoveSpeed plus the ship's own bulletSpeed.
@@ -438,7 +438,7 @@ namespace Entities
                     Bullet bullet = Helpers.PooledObject<Bullet>.Acquire();
                     Microsoft.Xna.Framework.Vector2 pos = sprite.CentrePosition +
                         new Microsoft.Xna.Framework.Vector2(4, 0);
-                    Helpers.Helper.RotateVector2(pos, sprite.Rotation, sprite.CentrePosition);
+                    pos = Helpers.Helper.RotateVector2(pos, sprite.Rotation, sprite.CentrePosition);
                     bullet.Initialize("bullet_enemy", pos,
                         BulletOwner.Enemy, null);
                     bullet.BulletSpeed = Player.MoveSpeed + bulletSpeed;
@@ -461,7 +461,7 @@ namespace Entities
                     Bullet bullet = Helpers.PooledObject<Bullet>.Acquire();
                     Microsoft.Xna.Framework.Vector2 pos = sprite.CentrePosition +
                         new Microsoft.Xna.Framework.Vector2(4, 0);
-                    Helpers.Helper.RotateVector2(pos, sprite.Rotation, sprite.CentrePosition);
+                    pos = Helpers.Helper.RotateVector2(pos, sprite.Rotation, sprite.CentrePosition);
                     bullet.Initialize("bullet_enemy", pos,
                         BulletOwner.Enemy, null);
                     bullet.BulletSpeed = Player.MoveSpeed + bulletSpeed;
@@ -555,7 +555,7 @@ namespace Entities
                 Bullet bullet = Helpers.PooledObject<Bullet>.Acquire();
                 Microsoft.Xna.Framework.Vector2 pos = sprite.CentrePosition +
                     new Microsoft.Xna.Framework.Vector2(4, 0);
-                Helpers.Helper.RotateVector2(pos, sprite.Rotation, sprite.CentrePosition);
+                pos = Helpers.Helper.RotateVector2(pos, sprite.Rotation, sprite.CentrePosition);
                 bullet.Initialize("bullet_enemy", pos, 
                     BulletOwner.Enemy, null);
                 // The turn speed adds to bullet speed: the default 0.1 adds 10.

@@ -191,6 +191,8 @@ namespace Entities
             }
             thrust.Delete();
             thrust = null;
+            bombButton.Delete();
+            bombButton = null;
 
             collisionRadius = 0;
 
@@ -311,9 +313,10 @@ namespace Entities
             {
                 // After a normal hit the timer starts at 0, so input time is scaled from 0 up to
                 // full speed over the first half second; at 0.25 seconds the ship moves at half
-                // speed.
+                // speed. After a revival the timer starts at -1, so input is held still until it
+                // reaches 0.
                 if (temporaryDie)
-                    HandleInput(timeInSeconds * Math.Min(cannotDieTimer * 2f, 1f));
+                    HandleInput(timeInSeconds * Math.Max(Math.Min(cannotDieTimer * 2f, 1f), 0f));
                 else
                     HandleInput(timeInSeconds);
             }
@@ -431,8 +434,8 @@ namespace Entities
             // fallback direction is used instead.
             if (float.IsNaN(newDir))
             {
-                thrust.maxDirectionAngle = MathHelper.ToDegrees(-70f);
-                thrust.minDirectionAngle = MathHelper.ToDegrees(-110f);
+                thrust.maxDirectionAngle = -70f;
+                thrust.minDirectionAngle = -110f;
             }
             else
             {
