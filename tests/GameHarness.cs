@@ -36,6 +36,9 @@ namespace RocRider.Tests
             SaveDir = saveDir ?? Directory.CreateTempSubdirectory("rocrider-save").FullName;
             Environment.SetEnvironmentVariable("ROCRIDER_SAVE_DIR", SaveDir);
             ResetStatics();
+            // xunit may run a test class on another thread than the first; MonoGame checks its UI thread
+            typeof(Microsoft.Xna.Framework.Game).Assembly.GetType("Microsoft.Xna.Framework.Threading")
+                .GetField("_mainThreadId", Any).SetValue(null, Environment.CurrentManagedThreadId);
 
             Game = new Game1();
             Game.RunOneFrame();

@@ -80,7 +80,8 @@ namespace RocRider.Tests
                 {
                     Console.SetIn(new StringReader("Ace\n"));
                     h.Press(Buttons.A);
-                    Assert.True(GameHarness.Field<IAsyncResult>(GameHarness.Field<object>(Service<Input.GameInput>(), "inputManager"), "keyboardResult").AsyncWaitHandle.WaitOne(10000));
+                    // the keyboard's answer may already have been taken, with the field cleared
+                    GameHarness.Field<IAsyncResult>(GameHarness.Field<object>(Service<Input.GameInput>(), "inputManager"), "keyboardResult")?.AsyncWaitHandle.WaitOne(10000);
                     Assert.True(h.RunUntil(() => h.Has("MainMenu") && !h.Has("GameState") && !h.Has("EndGameMenu"), 120));
                 }
                 finally
