@@ -191,6 +191,9 @@ namespace RocRider.Tests
                 ScoreManager scores = ScoreManager.Instance;
                 Player second = game.GetSecondPlayer();
                 Assert.NotNull(second);
+                // Player 1 stays in its invulnerable window, so the random waves spend no shared life.
+                GameHarness.SetField(game.GetPlayer(), "temporaryDie", true);
+                GameHarness.SetField(game.GetPlayer(), "cannotDieTimer", -1000f);
 
                 int[] gain = FireUntilAKill(h, 1);
                 Assert.Equal(5, gain[0]);
