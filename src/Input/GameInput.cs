@@ -177,23 +177,23 @@ namespace Input
                 if (returnValue.LengthSquared() < 0.01f)
                 {
                     // x Axis
-                    if (inputManager.GetDpadValues(controller).Left == Microsoft.Xna.Framework.Input.ButtonState.Pressed)
+                    if (inputManager.GetDpadValues(controller).Left == ButtonState.Pressed)
                     {
                         returnValue.X += -1;
                         returnValue.Y += 0;
                     }
-                    if (inputManager.GetDpadValues(controller).Right == Microsoft.Xna.Framework.Input.ButtonState.Pressed)
+                    if (inputManager.GetDpadValues(controller).Right == ButtonState.Pressed)
                     {
                         returnValue.X += 1;
                         returnValue.Y += 0;
                     }
                     // y Axis
-                    if (inputManager.GetDpadValues(controller).Up == Microsoft.Xna.Framework.Input.ButtonState.Pressed)
+                    if (inputManager.GetDpadValues(controller).Up == ButtonState.Pressed)
                     {
                         returnValue.X += 0;
                         returnValue.Y += 1;
                     }
-                    if (inputManager.GetDpadValues(controller).Down == Microsoft.Xna.Framework.Input.ButtonState.Pressed)
+                    if (inputManager.GetDpadValues(controller).Down == ButtonState.Pressed)
                     {
                         returnValue.X += 0;
                         returnValue.Y += -1;
@@ -275,7 +275,7 @@ namespace Input
 
         public bool ControllerPicked()
         {
-            return inputManager.ControlledPicked();
+            return inputManager.ControllerPicked();
         }
         #endregion
     }

@@ -226,7 +226,7 @@ namespace Input
             return (int)mainController;
         }
 
-        public bool ControlledPicked()
+        public bool ControllerPicked()
         {
             return hasSetPlayerIndex;
         }

@@ -68,11 +68,11 @@ namespace RocRider
             graphics.GraphicsProfile = GraphicsProfile.HiDef;
         }
 
-        public void SignedIn(Object b, SignedInEventArgs args)
+        public void SignedIn(Object sender, SignedInEventArgs args)
         {
             xboxPlayer = args.Gamer;
         }
-        public void SignedOut(Object b, SignedOutEventArgs args)
+        public void SignedOut(Object sender, SignedOutEventArgs args)
         {
             if(xboxPlayer == args.Gamer)
             {

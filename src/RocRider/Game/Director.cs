@@ -126,8 +126,8 @@ namespace RocRider.Game
                     if (enemyTimer > maxEnemyTimer)
                     {
                         enemyTimer = 0.0f;
-                        int num = RandomGenerator.GetInt(0, 100);
-                        if (num <= 50)
+                        int roll = RandomGenerator.GetInt(0, 100);
+                        if (roll <= 50)
                             GenerateRandom();
                         else
                             GenerateBoss();
@@ -166,8 +166,8 @@ namespace RocRider.Game
                         Turret turret = new Turret(gameState.GetPlayer());
                         turret.Position = camera.Position + new Vector2(720.0f, RandomGenerator.GetInt(-250, 250));
 
-                        bool shouldRegen = false;
-                        while (!shouldRegen)
+                        bool placed = false;
+                        while (!placed)
                         {
 
                             for (int j = 0; j < enemies.Count; j++)
@@ -176,11 +176,11 @@ namespace RocRider.Game
                                 {
 
                                     turret.Position = camera.Position + new Vector2(720.0f, RandomGenerator.GetInt(-250, 250));
-                                    shouldRegen = false;
+                                    placed = false;
                                     break;
                                 }
                                 else
-                                    shouldRegen = true;
+                                    placed = true;
                             }
                         }
 
@@ -197,10 +197,10 @@ namespace RocRider.Game
                             maxEnemyTimer = 3.5f;
 
                         enemyTimer = 0.0f;
-                        int num = RandomGenerator.GetInt(0, 100);
-                        if (num <= 20)
+                        int roll = RandomGenerator.GetInt(0, 100);
+                        if (roll <= 20)
                         {
-                            if (num == 5)
+                            if (roll == 5)
                             {
                                 GenerateRandom();
                             }
@@ -210,7 +210,7 @@ namespace RocRider.Game
                             }
                             enemyTimer -= 0.5f;
                         }
-                        else if (num > 96 - (int)(globalTimer / (40.0f - multi)))
+                        else if (roll > 96 - (int)(globalTimer / (40.0f - multi)))
                         {
                             GenerateBoss();
                             enemyTimer -= 1.0f;
@@ -246,16 +246,16 @@ namespace RocRider.Game
                 ship.Speed = -speed - 40.0f;
                 ship.BulletSpeed = -350.0f;
                 ship.RateOfFire = 0.37f;
-                int transform = RandomGenerator.GetInt(1, 5);
-                if (transform == 2)
+                int variant = RandomGenerator.GetInt(1, 5);
+                if (variant == 2)
                     ship.SidewayBullets = true;
-                if (transform == 3)
+                if (variant == 3)
                     ship.CrossBullets = true;
 
-                ship.Texture = "enemy" + transform.ToString("D2");
+                ship.Texture = "enemy" + variant.ToString("D2");
 
-                bool shouldRegen = false;
-                while (!shouldRegen)
+                bool placed = false;
+                while (!placed)
                 {
 
                     for (int j = 0; j < enemies.Count; j++)
@@ -264,11 +264,11 @@ namespace RocRider.Game
                         {
 
                             ship.Position = camera.Position + new Vector2(RandomGenerator.GetInt(720, 1000), RandomGenerator.GetInt(-250, 250));
-                            shouldRegen = false;
+                            placed = false;
                             break;
                         }
                         else
-                            shouldRegen = true;
+                            placed = true;
                     }
                 }
             }
@@ -289,8 +289,8 @@ namespace RocRider.Game
                     ship.RateOfFire = 0.01f;
                     
  
-                    bool shouldRegen = false;
-                    while (!shouldRegen)
+                    bool placed = false;
+                    while (!placed)
                     {
 
                         for (int k = 0; k < enemies.Count; k++)
@@ -299,13 +299,13 @@ namespace RocRider.Game
                             {
 
                                 ship.Position = camera.Position + new Vector2(RandomGenerator.GetInt(920, 1280), RandomGenerator.GetInt(-250, 270));
-                                shouldRegen = false;
+                                placed = false;
                                 break;
                             }
                             else
                             {
                                 pos = ship.Position;
-                                shouldRegen = true;
+                                placed = true;
                             }
                         }
                     }
@@ -403,13 +403,13 @@ namespace RocRider.Game
                     ship.Texture = "enemy04";
                 else
                 {
-                    int transform = RandomGenerator.GetInt(1, 5);
-                    if (transform == 2)
+                    int variant = RandomGenerator.GetInt(1, 5);
+                    if (variant == 2)
                         ship.SidewayBullets = true;
-                    if (transform == 3)
+                    if (variant == 3)
                         ship.CrossBullets = true;
 
-                    ship.Texture = "enemy" + transform.ToString("D2");
+                    ship.Texture = "enemy" + variant.ToString("D2");
                 }
             }
         }
@@ -467,13 +467,13 @@ namespace RocRider.Game
                 }
                 else
                 {
-                    int transform = RandomGenerator.GetInt(1, 5);
-                    if (transform == 2)
+                    int variant = RandomGenerator.GetInt(1, 5);
+                    if (variant == 2)
                         ship.SidewayBullets = true;
-                    if (transform == 3)
+                    if (variant == 3)
                         ship.CrossBullets = true;
 
-                    ship.Texture = "enemy" + transform.ToString("D2");
+                    ship.Texture = "enemy" + variant.ToString("D2");
                 }
 
                 if (up)
@@ -481,8 +481,8 @@ namespace RocRider.Game
                 else
                     pos.Y = pos.Y - 64;
 
-                bool shouldRegen = false;
-                while (!shouldRegen)
+                bool placed = false;
+                while (!placed)
                 {
 
                     for (int j = 0; j < enemies.Count; j++)
@@ -491,11 +491,11 @@ namespace RocRider.Game
                         {
 
                             ship.Position = camera.Position + new Vector2(RandomGenerator.GetInt(720, 1000), RandomGenerator.GetInt(-1, 2) * 250);
-                            shouldRegen = false;
+                            placed = false;
                             break;
                         }
                         else
-                            shouldRegen = true;
+                            placed = true;
                     }
                 }
             }
