@@ -415,8 +415,7 @@ namespace Audio {
                 }
                 if (cue != null)
                 {
-                    AudioCategory ad = engine.GetCategory("Music");
-                    ad.SetVolume(fadeEffect.GetVolume());
+                    engine.GetCategory("Music").SetVolume(fadeEffect.GetVolume());
                     musicCategoryVolume = fadeEffect.GetVolume();
                 }
                 else

@@ -67,9 +67,9 @@ namespace Helpers
         /// </summary>
         public static Color Lerp(Color from, Color to, float amount)
         {
-            float red = Linear(((float)from.R) / 255f, ((float)to.R) / 255f, amount);
-            float green = Linear(((float)from.G) / 255f, ((float)to.G) / 255f, amount);
-            float blue = Linear(((float)from.B) / 255f, ((float)to.B) / 255f, amount);
+            float red = Linear(from.R / 255f, to.R / 255f, amount);
+            float green = Linear(from.G / 255f, to.G / 255f, amount);
+            float blue = Linear(from.B / 255f, to.B / 255f, amount);
             return new Color(red, green, blue);
         }
 
@@ -89,7 +89,7 @@ namespace Helpers
             else if (b < r && b < g)
                 b = 255;
 
-            return new Color((int)r, (int)g, (int)b);
+            return new Color(r, g, b);
         }
 
         /// <summary>

@@ -39,7 +39,7 @@ namespace Helpers
                 reader.ReadStartElement("item");
 
                 reader.ReadStartElement("key");
-                TKey key = (TKey)(object)(new XmlSerializer(typeof(TKey))).Deserialize(reader);
+                TKey key = (TKey)(new XmlSerializer(typeof(TKey))).Deserialize(reader);
                 reader.ReadEndElement();
 
                 reader.ReadStartElement("value");
@@ -62,14 +62,14 @@ namespace Helpers
                 writer.WriteStartElement("item");
 
                 writer.WriteStartElement("key");
-                var ser1 = new XmlSerializer(typeof(TKey));
-                ser1.Serialize(writer, key);
+                var keySerializer = new XmlSerializer(typeof(TKey));
+                keySerializer.Serialize(writer, key);
                 writer.WriteEndElement();
 
                 writer.WriteStartElement("value");
                 TValue value = this[key];
-                var ser2 = new XmlSerializer(typeof(TValue));
-                ser2.Serialize(writer, value);
+                var valueSerializer = new XmlSerializer(typeof(TValue));
+                valueSerializer.Serialize(writer, value);
                 writer.WriteEndElement();
 
                 writer.WriteEndElement();

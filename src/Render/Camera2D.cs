@@ -107,7 +107,7 @@ namespace Render
         /// Width and height divide by the scale, while ViewLeft and ViewRight use the unscaled half
         /// width.
         /// </summary>
-        public float ViewHeight { get { return 720 / currentScale; } }
-        public float ViewWidth { get { return 1280 / currentScale; } }
+        public float ViewHeight { get { return viewportHeight / currentScale; } }
+        public float ViewWidth { get { return viewportWidth / currentScale; } }
     }
 }
