@@ -101,8 +101,7 @@ namespace Menu
         {
             // Each widget is drawn one depth step above the previous one, starting at 101. The
             // returned index lets subclasses reach the widget in widgets.
-            Widget temp = new Widget("Textures/Menu/" + texture, position, currentDepth);
-            widgets.Add(temp);
+            widgets.Add(new Widget("Textures/Menu/" + texture, position, currentDepth));
             currentDepth += 1;
             return widgets.Count - 1;
         }

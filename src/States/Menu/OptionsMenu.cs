@@ -65,23 +65,23 @@ namespace States.Menu
             #region Fairly organized (but hands where you would not expect them)
             // Each toggle shows the action a press will take, not the current state: with sound on
             // the widget is "soundoff", and with it off the widget is "soundon".
-            string option1 = "soundoff";
+            string soundTexture = "soundoff";
             if (!ScoreManager.Instance.SaveGameData.soundOn)
-                option1 = "soundon";
+                soundTexture = "soundon";
 
-            string option2 = "musicoff";
+            string musicTexture = "musicoff";
             if (!ScoreManager.Instance.SaveGameData.musicOn)
-                option2 = "musicon";
+                musicTexture = "musicon";
 
-            string option3 = "vibrateoff";
+            string vibrateTexture = "vibrateoff";
             if (!ScoreManager.Instance.SaveGameData.vibrateOn)
-                option3 = "vibrateon";
+                vibrateTexture = "vibrateon";
 
             // The toggles form a column at x 640. Calibrate, back and credits share the bottom row
             // at y 560, so index 4 sits left of calibrate and index 5 sits right of it.
-            AddWidget(option1, new Vector2(640.0f, 260.0f));
-            AddWidget(option2, new Vector2(640.0f, 360.0f));
-            AddWidget(option3, new Vector2(640.0f, 460.0f));
+            AddWidget(soundTexture, new Vector2(640.0f, 260.0f));
+            AddWidget(musicTexture, new Vector2(640.0f, 360.0f));
+            AddWidget(vibrateTexture, new Vector2(640.0f, 460.0f));
             AddWidget("calibrate", new Vector2(640.0f, 560.0f));
             AddWidget("back_small", new Vector2(240.0f, 560.0f));
             AddWidget("credits", new Vector2(1040.0f, 560.0f));
