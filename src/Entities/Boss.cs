@@ -39,23 +39,23 @@ namespace Entities
                 fireTimer = 0f;
                 if (switchBullets)
                 {
-                    Bullet nBul = PooledObject<Bullet>.Acquire();
+                    Bullet bullet = PooledObject<Bullet>.Acquire();
                     Vector2 spawnPos = sprite.CentrePosition + new Vector2(-20f, -34);
                     Helper.RotateVector2(spawnPos, sprite.Rotation, sprite.CentrePosition);
-                    nBul.Initialize("bullet_enemy", spawnPos, BulletOwner.Enemy, null);
+                    bullet.Initialize("bullet_enemy", spawnPos, BulletOwner.Enemy, null);
                     // Speed is relative to the player's move speed, so the default -1 makes the
                     // bullet one unit slower than the player.
-                    nBul.BulletSpeed = Player.MoveSpeed + bulletSpeed;
-                    nBul.Direction = Helper.AngleToVector(sprite.Rotation);
+                    bullet.BulletSpeed = Player.MoveSpeed + bulletSpeed;
+                    bullet.Direction = Helper.AngleToVector(sprite.Rotation);
                 }
                 else
                 {
-                    Bullet nBul = PooledObject<Bullet>.Acquire();
+                    Bullet bullet = PooledObject<Bullet>.Acquire();
                     Vector2 spawnPos = sprite.CentrePosition + new Vector2(-20f, +34);
                     Helper.RotateVector2(spawnPos, sprite.Rotation, sprite.CentrePosition);
-                    nBul.Initialize("bullet_enemy", spawnPos, BulletOwner.Enemy, null);
-                    nBul.BulletSpeed = Player.MoveSpeed + bulletSpeed;
-                    nBul.Direction = Helper.AngleToVector(sprite.Rotation);
+                    bullet.Initialize("bullet_enemy", spawnPos, BulletOwner.Enemy, null);
+                    bullet.BulletSpeed = Player.MoveSpeed + bulletSpeed;
+                    bullet.Direction = Helper.AngleToVector(sprite.Rotation);
                 }
             }
 

@@ -183,28 +183,28 @@ namespace Entities
 
 
                 // Built before Delete because Position reads the sprite, which Delete clears.
-                Particles.ParticleSystem systeem =
+                Particles.ParticleSystem explosion =
                     new Particles.ParticleSystem(particleTexture, 
                         Position, 55);
 
-                systeem.numberOfMaxParticles = 20;
-                systeem.numberOfParticlesPerSecond = 1002;
-                systeem.timeToSpawn = 0.1f;
+                explosion.numberOfMaxParticles = 20;
+                explosion.numberOfParticlesPerSecond = 1002;
+                explosion.timeToSpawn = 0.1f;
 
-                systeem.minTimeToLive = 0.6f;
-                systeem.maxTimeToLive = 2.1f;
-                systeem.minVelocity = 200.0f;
-                systeem.maxVelocity = 1200.0f;
-                systeem.minSize = 0.5f;
-                systeem.maxSize = 5.0f;
-                systeem.pointGravity = Position;
-                systeem.pointGravityStrength = 0.007f;
-                systeem.minDirectionAngle = 0;
-                systeem.maxDirectionAngle = 360;
-                systeem.minAngularVelocity = 0.00f;
-                systeem.maxAngularVelocity = 00f;
-                systeem.Depth = 33;
-                systeem.fadeOut = true;
+                explosion.minTimeToLive = 0.6f;
+                explosion.maxTimeToLive = 2.1f;
+                explosion.minVelocity = 200.0f;
+                explosion.maxVelocity = 1200.0f;
+                explosion.minSize = 0.5f;
+                explosion.maxSize = 5.0f;
+                explosion.pointGravity = Position;
+                explosion.pointGravityStrength = 0.007f;
+                explosion.minDirectionAngle = 0;
+                explosion.maxDirectionAngle = 360;
+                explosion.minAngularVelocity = 0.00f;
+                explosion.maxAngularVelocity = 0f;
+                explosion.Depth = 33;
+                explosion.fadeOut = true;
 
                 // Delete runs before KilledEnemy and the score award, which use only the player
                 // field, not the sprite.

@@ -414,7 +414,7 @@ namespace Entities
         private void HandleInput(float timeInSeconds)
         {
             //Input.
-            Vector2 dir = new Vector2(-16, 0);
+            Vector2 thrustOffset = new Vector2(-16, 0);
             // HandleInput is called from Update only while the game runs, possibly with time
             // scaled down during invulnerability. It aims the thruster, moves the ship, fires and
             // detonates bombs.
@@ -426,13 +426,13 @@ namespace Entities
             thrust.ResetTime();
             // The thruster sits 16 units behind the ship and is pulled toward the ship's current
             // position.
-            thrust.position = sprite.Position + dir;
+            thrust.position = sprite.Position + thrustOffset;
             thrust.pointGravity = sprite.Position;
 
-            float newDir = MathHelper.ToDegrees((float)Helper.VectorToAngle(playerDirection));
+            float stickAngle = MathHelper.ToDegrees((float)Helper.VectorToAngle(playerDirection));
             // A centred stick gives a zero vector, which VectorToAngle turns into NaN, so a fixed
             // fallback direction is used instead.
-            if (float.IsNaN(newDir))
+            if (float.IsNaN(stickAngle))
             {
                 thrust.maxDirectionAngle = -70f;
                 thrust.minDirectionAngle = -110f;
@@ -441,8 +441,8 @@ namespace Entities
             {
                 // Spreads the particles over 40 degrees around the stick direction, shifted by 90
                 // degrees.
-                thrust.maxDirectionAngle = newDir - 20 + 90;
-                thrust.minDirectionAngle = newDir + 20 + 90;
+                thrust.maxDirectionAngle = stickAngle - 20 + 90;
+                thrust.minDirectionAngle = stickAngle + 20 + 90;
             }
 
             if (gameInput.hasInput(null))
@@ -460,10 +460,10 @@ namespace Entities
                     if (fireTimer > 1f / currentRateOfFire)
                     {
                         GameServices.GetService<AudioManager>().PlaySound("shoot", true);
-                        string str = "bullet";
+                        string bulletTexture = "bullet";
                         if (secondPlayer)
                         {
-                            str = "bullet_2";
+                            bulletTexture = "bullet_2";
                         }
                         // At the default 10 shots per second, the interval is 0.1 seconds.
                         fireTimer -= 1f / currentRateOfFire;
@@ -473,27 +473,27 @@ namespace Entities
                         // come every 0.15 seconds instead of 0.1.
                         if(!States.Game.GameState.TwoPlayer)
                         {
-                            Bullet temp = PooledObject<Bullet>.Acquire();
-                            temp.Initialize(str, sprite.Position + new Vector2(32, 22), owner, this);
-                            temp.BulletSpeed = (MoveSpeed + BulletSpeed);
-                            temp.Direction = new Vector2(1, 0);
+                            Bullet bullet = PooledObject<Bullet>.Acquire();
+                            bullet.Initialize(bulletTexture, sprite.Position + new Vector2(32, 22), owner, this);
+                            bullet.BulletSpeed = (MoveSpeed + BulletSpeed);
+                            bullet.Direction = new Vector2(1, 0);
 
-                            temp = PooledObject<Bullet>.Acquire();
-                            temp.Initialize(str, sprite.Position + new Vector2(32, -22), owner, this);
-                            temp.BulletSpeed = (MoveSpeed + BulletSpeed);
-                            temp.Direction = new Vector2(1, 0);
+                            bullet = PooledObject<Bullet>.Acquire();
+                            bullet.Initialize(bulletTexture, sprite.Position + new Vector2(32, -22), owner, this);
+                            bullet.BulletSpeed = (MoveSpeed + BulletSpeed);
+                            bullet.Direction = new Vector2(1, 0);
                         }
                         else
                         {
-                            Bullet temp = PooledObject<Bullet>.Acquire();
-                            temp.Initialize(str, sprite.Position + new Vector2(32, -22), owner, this);
-                            temp.BulletSpeed = (MoveSpeed + BulletSpeed);
-                            temp.Direction = new Vector2(1, 0);
+                            Bullet bullet = PooledObject<Bullet>.Acquire();
+                            bullet.Initialize(bulletTexture, sprite.Position + new Vector2(32, -22), owner, this);
+                            bullet.BulletSpeed = (MoveSpeed + BulletSpeed);
+                            bullet.Direction = new Vector2(1, 0);
 
-                            temp = PooledObject<Bullet>.Acquire();
-                            temp.Initialize(str, sprite.Position + new Vector2(32, 22), owner, this);
-                            temp.BulletSpeed = (MoveSpeed + BulletSpeed);
-                            temp.Direction = new Vector2(1, 0);
+                            bullet = PooledObject<Bullet>.Acquire();
+                            bullet.Initialize(bulletTexture, sprite.Position + new Vector2(32, 22), owner, this);
+                            bullet.BulletSpeed = (MoveSpeed + BulletSpeed);
+                            bullet.Direction = new Vector2(1, 0);
 
                             fireTimer -= (0.5f / currentRateOfFire);
                         }
@@ -504,15 +504,15 @@ namespace Entities
                             // Adds two extra bullets angled 5 degrees outward. With zero pointing
                             // up, 95 degrees leans down for the lower gun and 85 degrees leans up
                             // for the upper one.
-                            Bullet temp = PooledObject<Bullet>.Acquire();
-                            temp.Initialize(str, sprite.Position + new Vector2(32, 22), owner, this);
-                            temp.BulletSpeed = (MoveSpeed + BulletSpeed);
-                            temp.Direction = Helper.AngleToVector(MathHelper.ToRadians(95));
+                            Bullet bullet = PooledObject<Bullet>.Acquire();
+                            bullet.Initialize(bulletTexture, sprite.Position + new Vector2(32, 22), owner, this);
+                            bullet.BulletSpeed = (MoveSpeed + BulletSpeed);
+                            bullet.Direction = Helper.AngleToVector(MathHelper.ToRadians(95));
 
-                            temp = PooledObject<Bullet>.Acquire();
-                            temp.Initialize(str, sprite.Position + new Vector2(32, -22), owner, this);
-                            temp.BulletSpeed = (MoveSpeed + BulletSpeed);
-                            temp.Direction = Helper.AngleToVector(MathHelper.ToRadians(85));
+                            bullet = PooledObject<Bullet>.Acquire();
+                            bullet.Initialize(bulletTexture, sprite.Position + new Vector2(32, -22), owner, this);
+                            bullet.BulletSpeed = (MoveSpeed + BulletSpeed);
+                            bullet.Direction = Helper.AngleToVector(MathHelper.ToRadians(85));
                         }
                         else if (currentEffect == PowerupEffect.FasterBullets)
                         {
@@ -579,7 +579,7 @@ namespace Entities
             GameServices.GetService<GameInput>().VibrateAmount += amount;
         }
 
-        public void GotHit(int p)
+        public void GotHit(int damage)
         {
             // Hits are ignored while the ship is invulnerable, after the game ends, or while it is
             // dead. Any other hit costs the held power-up.

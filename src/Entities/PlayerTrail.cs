@@ -23,16 +23,16 @@ namespace Entities
         /// <summary>
         /// Creates the trail sprite at the given position
         /// </summary>
-        /// <param name="v">Position</param>
+        /// <param name="position">Position</param>
         /// <param name="secondPlayer">Determines if second player</param>
-        public void Initialize(Vector2 v, bool secondPlayer)
+        public void Initialize(Vector2 position, bool secondPlayer)
         {
             if (secondPlayer)
-                sprite = new Sprite("Textures/playertrail_2", v, 
-                    (v.Y + 360f) / 1000);
+                sprite = new Sprite("Textures/playertrail_2", position, 
+                    (position.Y + 360f) / 1000);
             else
                 sprite = new Sprite("Textures/playertrail",
-                    v, (v.Y + 360f) / 1000);
+                    position, (position.Y + 360f) / 1000);
 
             timer = 0;
         }
@@ -66,7 +66,7 @@ namespace Entities
             const float TRAILFADERATE = 0.1f;
 
             if (timer > TRAILSPANTIME)
-                sprite.Alpha = sprite.Alpha -= TRAILFADERATE;
+                sprite.Alpha -= TRAILFADERATE;
         }
 
         public Vector2 Position { get { return sprite.Position; } }

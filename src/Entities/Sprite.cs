@@ -40,7 +40,7 @@ namespace Entities
 
             this.position = position;
             originalPosition = position;
-            this.origin = new Vector2((int)(texture.Width / 2), (int)(texture.Height / 2));
+            this.origin = new Vector2(texture.Width / 2, texture.Height / 2);
 
             scale = 1;
             rotation = 0.0f;
@@ -155,7 +155,7 @@ namespace Entities
                 // Prepends "Textures/", while the path constructor uses its path as given; origin
                 // and area are rebuilt for the new size.
                 texture = GameServices.GetService<ContentManager>().Load<Texture2D>("Textures/" + value);
-                origin = new Vector2((int)(texture.Width / 2), (int)(texture.Height / 2));
+                origin = new Vector2(texture.Width / 2, texture.Height / 2);
                 area = new Rectangle((int)position.X, (int)position.Y, texture.Width, texture.Height);
             }
         }

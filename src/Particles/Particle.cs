@@ -93,8 +93,8 @@ namespace Particles
             // 0.75, stored as 191.
             if (fadeOut)
             {
-                float newTransparency = 1f - (timeLived / timeToLive);
-                color.A = (byte)(newTransparency * 255);
+                float opacity = 1f - (timeLived / timeToLive);
+                color.A = (byte)(opacity * 255);
             }
 
             //remove after timeToLive

@@ -178,20 +178,20 @@ namespace Particles
             dir.Y = (float)Math.Sin(angleRadians);
             dir *= velocity;
 
-            float angularVelocity = 0;
+            float angle = 0;
             float size = (float)RandomGenerator.GetDouble() * (maxSize - minSize) + minSize;
             float timeToLive = (float)RandomGenerator.GetDouble() * (maxTimeToLive - minTimeToLive) + minTimeToLive;
-            float angVel = (float)RandomGenerator.GetDouble() * (maxAngularVelocity - minAngularVelocity) + minAngularVelocity;
+            float angularVelocity = (float)RandomGenerator.GetDouble() * (maxAngularVelocity - minAngularVelocity) + minAngularVelocity;
 
-            Color res = color;
+            Color particleColor = color;
 
             if (randomColor)
-                res = Helper.GetRandomBrightColor();
+                particleColor = Helper.GetRandomBrightColor();
 
             particles.Add(new Particle(texture, position, dir, 
                 pointGravity, pointGravityStrength,
-                angularVelocity, 
-                angVel, res, 
+                angle, 
+                angularVelocity, particleColor, 
                 size, 
                 timeToLive, fadeOut, 
                 this));
@@ -202,9 +202,9 @@ namespace Particles
         public override void Draw(SpriteBatch spriteBatch)
         {
             if (IsStaticScreen)
-                spriteBatch.Begin(SpriteSortMode.Deferred, blendMode, null, Microsoft.Xna.Framework.Graphics.DepthStencilState.None, null, null, Resolution.getTransformationMatrix());
+                spriteBatch.Begin(SpriteSortMode.Deferred, blendMode, null, DepthStencilState.None, null, null, Resolution.getTransformationMatrix());
             else
-            spriteBatch.Begin(SpriteSortMode.Deferred, blendMode, null, Microsoft.Xna.Framework.Graphics.DepthStencilState.None, null, null, camera.Transform * Resolution.getTransformationMatrix());
+            spriteBatch.Begin(SpriteSortMode.Deferred, blendMode, null, DepthStencilState.None, null, null, camera.Transform * Resolution.getTransformationMatrix());
             
             for (int i = 0; i < particles.Count; i++)
             {
