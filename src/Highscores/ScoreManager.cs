@@ -188,27 +188,27 @@ namespace Highscores
 
         }
 
-        public void SetNumUps(int po, bool player2)
+        public void SetNumUps(int count, bool player2)
         {
             if (player2)
             {
-                player2Powerups = po;
+                player2Powerups = count;
             }
             else
             {
-                player1Powerups = po;
+                player1Powerups = count;
             }
         }
 
-        public void AddCombo(int p, bool player2)
+        public void AddCombo(int amount, bool player2)
         {
             if (player2)
             {
-                SetCombo(player2Combo + p, player2);
+                SetCombo(player2Combo + amount, player2);
             }
             else
             {
-                SetCombo(player1Combo + p, player2);
+                SetCombo(player1Combo + amount, player2);
             }
         }
 
@@ -252,9 +252,9 @@ namespace Highscores
 
             int rank = 1;
 
-            foreach (System.Collections.Generic.KeyValuePair<int, PlayData> for_data in saveData.levelScores)
+            foreach (System.Collections.Generic.KeyValuePair<int, PlayData> entry in saveData.levelScores)
             {
-                if ((for_data.Value.twoPlayer == States.Game.GameState.TwoPlayer) && (for_data.Value.score > this.totalScore))
+                if ((entry.Value.twoPlayer == States.Game.GameState.TwoPlayer) && (entry.Value.score > this.totalScore))
                 {
                     rank++;
                 }
@@ -275,7 +275,7 @@ namespace Highscores
             saveData.firstStartup = false;
             serializer.Serialize(stream, saveData);
         }
-        void Deserializedata(Stream stream)
+        void DeserializeData(Stream stream)
         {
             saveData = serializer.Deserialize(stream) as SaveGameData;
             this.SetVibration(saveData.vibrateOn);
@@ -328,15 +328,15 @@ namespace Highscores
                 gamerName = game1.XboxPlayer.Gamertag;
             }
             
-            int numPlayers = 0;
+            int listIndex = 0;
             if (States.Game.GameState.TwoPlayer)
             {
-                numPlayers = 1;
+                listIndex = 1;
             }
             TopScoreEntry entry = new TopScoreEntry(gamerName, name, totalScore);
             if (container != null)
             {
-                container.addEntry(numPlayers, entry, RocRider.Game1.SyncManager);
+                container.addEntry(listIndex, entry, RocRider.Game1.SyncManager);
             }
             int index = saveData.levelScores.Count;
             PlayData newData = new PlayData();
@@ -358,12 +358,12 @@ namespace Highscores
             // Wait for the WaitHandle to become signaled.
             result.AsyncWaitHandle.WaitOne();
 
-            StorageContainer container = storageDevice.EndOpenContainer(result);
+            StorageContainer storageContainer = storageDevice.EndOpenContainer(result);
 
             // Close the wait handle.
             result.AsyncWaitHandle.Close();
 
-            return container;
+            return storageContainer;
         }
         public void Save()
         {
@@ -393,7 +393,7 @@ namespace Highscores
                 {
                     if(saveDevice.FileExists(containerName, saveFileName))
                     { 
-                        saveDevice.Load(containerName, saveFileName, Deserializedata);
+                        saveDevice.Load(containerName, saveFileName, DeserializeData);
                         Console.WriteLine("Loaded file!!");
                     }
                     else

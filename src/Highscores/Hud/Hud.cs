@@ -47,7 +47,7 @@ namespace Highscores.Hud
         /// Lives count the heart display last settled on. Any difference from ScoreManager starts
         /// the heart pulse, which runs until this is updated.
         /// </summary>
-        private int previousLifes;
+        private int previousLives;
         private Entities.TextSprite
             textHeart, textHeartFall, stageAnnouncement,
             player1Score, player1ScoreFall, player2Score, player2ScoreFall,
@@ -65,7 +65,7 @@ namespace Highscores.Hud
         /// Set in the frame the heart pulse finishes, so the sound and lives text are refreshed
         /// once; cleared again at the end of the same block.
         /// </summary>
-        private bool livesChanges;
+        private bool livesChanged;
         private Entities.PowerupEffect p1Effect, p2Effect;
 
         // Performance Optimizations
@@ -118,45 +118,45 @@ namespace Highscores.Hud
             textHeartFall.Scale = 2;
 
             // Scores
-            float fonscale = 1.2f;
+            float fontScale = 1.2f;
             // Each score and combo label has a "Fall" twin at the same spot. The twin holds a
             // milestone value and is moved, faded and grown by ScoreUpdate and ComboUpdate.
             player1Score = new Entities.TextSprite(
                 "Fonts/font",
                 new Vector2(180, 60), 1, "");
-            player1Score.Scale = fonscale;
+            player1Score.Scale = fontScale;
             player1ScoreFall = new Entities.TextSprite(
                 "Fonts/font",
                 new Vector2(180, 60), 101, "");
-            player1ScoreFall.Scale = fonscale;
+            player1ScoreFall.Scale = fontScale;
 
             player2Score = new Entities.TextSprite(
                 "Fonts/font",
                 new Vector2(980, 60), 1, "");
-            player2Score.Scale = fonscale;
+            player2Score.Scale = fontScale;
             player2ScoreFall = new Entities.TextSprite(
                 "Fonts/font",
                 new Vector2(980, 60), 101, "");
-            player2ScoreFall.Scale = fonscale;
+            player2ScoreFall.Scale = fontScale;
 
             // Combos
             player1Combo = new Entities.TextSprite(
                 "Fonts/font",
                 new Vector2(420, 60), 1, "");
-            player1Combo.Scale = fonscale;
+            player1Combo.Scale = fontScale;
             player1ComboFall = new Entities.TextSprite(
                 "Fonts/font",
                 new Vector2(420, 60), 101, "");
-            player1ComboFall.Scale = fonscale;
+            player1ComboFall.Scale = fontScale;
 
             player2Combo = new Entities.TextSprite(
                 "Fonts/font",
                 new Vector2(1160, 60), 1, "");
-            player2Combo.Scale = fonscale;
+            player2Combo.Scale = fontScale;
             player2ComboFall = new Entities.TextSprite(
                 "Fonts/font",
                 new Vector2(1160, 60), 101, "");
-            player2ComboFall.Scale = fonscale;
+            player2ComboFall.Scale = fontScale;
 
             // Stage Introduction
             stageAnnouncement = new Entities.TextSprite(
@@ -189,7 +189,7 @@ namespace Highscores.Hud
 
             // ScoreManager.Instance must exist before the Hud is built. Starting from the current
             // lives means no pulse plays on the first update.
-            previousLifes = ScoreManager.Instance.GetLives();
+            previousLives = ScoreManager.Instance.GetLives();
         }
 
         /// <summary>
@@ -581,22 +581,21 @@ namespace Highscores.Hud
             ScoreUpdate(timeInSeconds);
             ComboUpdate(timeInSeconds);
 
-            int thescore = ScoreManager.Instance.GetScore();
 
             #region Lives
 
             // While lives differ from the recorded count, the pulse heart gains 2 scale and loses
             // 1 alpha per second, so going from 1 to past 3 takes about one second.
-            if (ScoreManager.Instance.GetLives() != previousLifes)
+            if (ScoreManager.Instance.GetLives() != previousLives)
             {
                 spriteHeartScale.Scale =
-                    (float)spriteHeartScale.Scale + (float)(timeInSeconds * 2);
+                    spriteHeartScale.Scale + timeInSeconds * 2;
                 spriteHeartScale.Alpha =
-                    spriteHeartScale.Alpha - (float)(timeInSeconds);
+                    spriteHeartScale.Alpha - timeInSeconds;
 
                 textHeartFall.IsVisible = true;
                 // The sign is decided while the two counts still differ.
-                if (ScoreManager.Instance.GetLives() - previousLifes < 0)
+                if (ScoreManager.Instance.GetLives() - previousLives < 0)
                 {
                     textHeartFall.Text = "-1";
                 }
@@ -604,7 +603,7 @@ namespace Highscores.Hud
                 {
                     textHeartFall.Text = "+1";
                 }
-                textHeartFall.Y += (float)(150 * timeInSeconds);
+                textHeartFall.Y += 150 * timeInSeconds;
 
                 // When the pulse ends, every piece of the animation is reset and the new lives
                 // count is recorded, which stops the pulse on the next frame.
@@ -616,20 +615,20 @@ namespace Highscores.Hud
 
                     spriteHeartScale.Scale = 1;
                     spriteHeartScale.Alpha = 1;
-                    previousLifes = ScoreManager.Instance.GetLives();
+                    previousLives = ScoreManager.Instance.GetLives();
 
-                    livesChanges = true;
+                    livesChanged = true;
                 }
 
-                if (livesChanges)
+                if (livesChanged)
                 {
-                    (Helpers.GameServices.GetService<Audio.AudioManager>()).PlaySound("3", false);
+                    Helpers.GameServices.GetService<Audio.AudioManager>().PlaySound("3", false);
 
                     // The lives label is written as the count followed by "x", for example "2x".
                     textHeart.Text = ScoreManager.Instance.GetLives().ToString() + "x";
                 }
 
-                livesChanges = false;
+                livesChanged = false;
             }
             else
             {

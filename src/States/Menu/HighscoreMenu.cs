@@ -1,8 +1,9 @@
 /*
  * Shows a paged high-score table, eight rows per page, read either from the online container or
- * from the locally saved levelScores, for the ladder chosen by the onePlayer flag. Three widgets,
- * laid out right to left, toggle the ladder, toggle online/offline and go back. FillList picks the
- * source and rebuilds the row sprites, and every change of page, ladder or source calls it again.
+ * from the locally saved levelScores, for the ladder chosen by the twoPlayerLadder flag. Three
+ * widgets, laid out right to left, toggle the ladder, toggle online/offline and go back. FillList
+ * picks the source and rebuilds the row sprites, and every change of page, ladder or source calls
+ * it again.
  * The online toggle is hidden and skipped whenever the signed-in gamer lacks Live, online
  * privileges or a full licence. On exit, all of the menu's sprites fade out over about a second.
  */
@@ -40,7 +41,8 @@ namespace States.Menu
         List<HighscoreEntry> visualEntries = new List<HighscoreEntry>();
         int currentPage = 0;
         /// <summary>
-        /// Online ladder index, kept paired with onePlayer: 1 when onePlayer is true, 0 otherwise.
+        /// Online ladder index, kept paired with twoPlayerLadder: 1 when twoPlayerLadder is true, 0
+        /// otherwise.
         /// </summary>
         int currentLadder;
         /// <summary>
@@ -52,12 +54,12 @@ namespace States.Menu
         /// When false, the offline list shows entries whose twoPlayer flag is false, titled [1p].
         /// When true, it shows two-player entries, titled [2p].
         /// </summary>
-        bool onePlayer = false;
+        bool twoPlayerLadder = false;
         /// <summary>
         /// Highest page index allowed, not the page count; paging clamps currentPage to
-        /// 0..totalPages.
+        /// 0..lastPage.
         /// </summary>
-        int totalPages = 1;
+        int lastPage = 1;
         bool online = true;
         bool onlineEnabled = false;
 
@@ -156,7 +158,7 @@ namespace States.Menu
 
             ladderText.Text = "Online Highscores [1p]";
 
-            if (onePlayer == true)
+            if (twoPlayerLadder == true)
             {
                 ladderText.Text = "Online Highscores [2p]";
             }
@@ -165,9 +167,9 @@ namespace States.Menu
             // The last page holding an entry, at least 0. With 20 entries this gives
             // ceil(2.5) - 1 = 2, so the text reads 1/3 and pages 0 to 2 cover slots 1 to 24. With
             // 5 entries it gives 0, and the text reads 1/1.
-            totalPages = (int)Math.Max(0, Math.Ceiling(ScoreManager.Instance.Container.getFullListSize(currentLadder) / 8f) - 1);
+            lastPage = (int)Math.Max(0, Math.Ceiling(ScoreManager.Instance.Container.getFullListSize(currentLadder) / 8f) - 1);
 
-            pageText.Text = (currentPage + 1).ToString() + "/" + (totalPages + 1).ToString();
+            pageText.Text = (currentPage + 1).ToString() + "/" + (lastPage + 1).ToString();
 
             ClearVisualEntries();
             Vector2 pos = new Vector2(290, 180);
@@ -186,7 +188,7 @@ namespace States.Menu
                     // The rank counts on from earlier pages (i + page * 8 + 1), and the score is
                     // zero-padded to eight digits, so 1234 shows as 00001234. Rows start at y =
                     // 180 and step down 40 px with rising depth.
-                    visualEntries.Add(new HighscoreEntry() { name = new TextSprite("Fonts/font", pos, depth, ((int)i + currentPage * 8 + 1).ToString() + ". " + entries[i].Name) { IsStaticScreen = true, Scale = 1.5f, AlignLeft = true, Color = color }, score = new TextSprite("Fonts/font", pos + new Vector2(582, 0), depth, entries[i].Score.ToString("D08")) { IsStaticScreen = true, Scale = 1.5f } });
+                    visualEntries.Add(new HighscoreEntry() { name = new TextSprite("Fonts/font", pos, depth, (i + currentPage * 8 + 1).ToString() + ". " + entries[i].Name) { IsStaticScreen = true, Scale = 1.5f, AlignLeft = true, Color = color }, score = new TextSprite("Fonts/font", pos + new Vector2(582, 0), depth, entries[i].Score.ToString("D08")) { IsStaticScreen = true, Scale = 1.5f } });
                     depth++;
                     pos.Y += 40;
                 }
@@ -215,7 +217,7 @@ namespace States.Menu
         {
             ladderText.Text = "Offline Highscores [1p]";
 
-            if (onePlayer == true)
+            if (twoPlayerLadder == true)
             {
                 ladderText.Text = "Offline Highscores [2p]";
             }
@@ -228,8 +230,8 @@ namespace States.Menu
             // them by score, highest first.
             foreach (KeyValuePair<int, PlayData> kv in ScoreManager.Instance.SaveGameData.levelScores)
             {
-                if (!onePlayer && kv.Value.twoPlayer == false) scores.Add(kv.Value);
-                else if (onePlayer && kv.Value.twoPlayer == true) scores.Add(kv.Value);
+                if (!twoPlayerLadder && kv.Value.twoPlayer == false) scores.Add(kv.Value);
+                else if (twoPlayerLadder && kv.Value.twoPlayer == true) scores.Add(kv.Value);
             }
 
             scores.Sort((r1, r2) => {
@@ -238,9 +240,9 @@ namespace States.Menu
 
             // Same page arithmetic as the online list: 17 local scores give ceil(2.125) - 1 = 2, so
             // the text reads 1/3.
-            totalPages = (int)Math.Max(0, Math.Ceiling(scores.Count / 8f) - 1);
+            lastPage = (int)Math.Max(0, Math.Ceiling(scores.Count / 8f) - 1);
 
-            pageText.Text = (currentPage + 1).ToString() + "/" + (totalPages + 1).ToString();
+            pageText.Text = (currentPage + 1).ToString() + "/" + (lastPage + 1).ToString();
 
             Vector2 pos = new Vector2(290, 180);
             float depth = 101f;
@@ -251,7 +253,7 @@ namespace States.Menu
             {
                 if (i > currentPage*8 + 7)
                     return;
-                visualEntries.Add(new HighscoreEntry() { name = new TextSprite("Fonts/font", pos, depth, ((int)i + 1).ToString() + ". " + scores[i].name) { IsStaticScreen = true, Scale = 1.5f, AlignLeft = true }, score = new TextSprite("Fonts/font", pos + new Vector2(582, 0), depth, scores[i].score.ToString("D08")) { IsStaticScreen = true, Scale = 1.5f } });
+                visualEntries.Add(new HighscoreEntry() { name = new TextSprite("Fonts/font", pos, depth, (i + 1).ToString() + ". " + scores[i].name) { IsStaticScreen = true, Scale = 1.5f, AlignLeft = true }, score = new TextSprite("Fonts/font", pos + new Vector2(582, 0), depth, scores[i].score.ToString("D08")) { IsStaticScreen = true, Scale = 1.5f } });
                 depth++;
                 pos.Y += 40;
             }
@@ -344,7 +346,7 @@ namespace States.Menu
 
            
             // Shoulder paging runs even while the menu is exiting. The page is clamped to
-            // 0..totalPages and the list is rebuilt on every press, even when the page did not
+            // 0..lastPage and the list is rebuilt on every press, even when the page did not
             // change.
             if (gameInput.isButtonPressed(GameButton.RightShoulder, gameInput.GetMainControllerIndex()))
             {
@@ -353,9 +355,9 @@ namespace States.Menu
                 {
                     currentPage = 0;
                 }
-                if (currentPage > totalPages)
+                if (currentPage > lastPage)
                 {
-                    currentPage = totalPages;
+                    currentPage = lastPage;
                 }
                 FillList();
                 GameServices.GetService<Audio.AudioManager>().PlaySound("MenuButtonSwitch", true);
@@ -369,9 +371,9 @@ namespace States.Menu
                 {
                     currentPage = 0;
                 }
-                if (currentPage > totalPages)
+                if (currentPage > lastPage)
                 {
-                    currentPage = totalPages;
+                    currentPage = lastPage;
                 }
                 FillList();
                 GameServices.GetService<Audio.AudioManager>().PlaySound("MenuButtonSwitch", true);
@@ -388,8 +390,8 @@ namespace States.Menu
                 {
                     case 0:
                         // Switching ladders always returns to the first page.
-                        onePlayer = !onePlayer;
-                        if (onePlayer == true)
+                        twoPlayerLadder = !twoPlayerLadder;
+                        if (twoPlayerLadder == true)
                         {
                             widgets[0].Sprite.Texture = "Menu/1player";
                             currentLadder = 1;
